@@ -138,6 +138,7 @@ public class SettingsController : MonoBehaviour
     }
 
     public void ShowGameCenter() {
+        Social.ShowLeaderboardUI();
     }
 
     void Update()
