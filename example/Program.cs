@@ -98,7 +98,8 @@ public static class Program
                 if (!button.interactable) return button.name + " is greyed out";
                 var m = target.GetType().GetMethod(method);
                 m.Invoke(target, call.Length > 1 ? new[] { Convert.ChangeType(call[1], m.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) } : null);
-                Engine.Step();
+                // Two frames, so that a scene the press loads has started.
+                Engine.Run(2 * Engine.frameTime);
                 return null;
             default:
                 return "commands: hold S, wait S, drag DX DY, type TEXT, call Type.Method [arg]";
@@ -106,7 +107,7 @@ public static class Program
     }
 
     /// <summary>
-    /// What the player sees: the open panels, the texts shown, the progress bars, the buttons
+    /// What the player sees: the open panels, the texts shown, the camera, the progress bars, the buttons
     /// (greyed out ones marked), the farm's pieces and the traffic on the road being crossed.
     /// </summary>
     public static string Screen()
@@ -120,10 +121,11 @@ public static class Program
             .Concat(Object.FindObjectsOfType<TextMesh>().Select(t => (t.name, t.text)))
             .Where(t => !string.IsNullOrEmpty(t.text)).Select(t => $"{t.name} \"{t.text.Replace("\n", " / ")}\"");
         sb.AppendLine("  texts: " + string.Join(", ", texts));
+        sb.AppendLine("  camera at " + GameController.instance.cam.position);
         var bars = Object.FindObjectsOfType<Image>().Where(i => i.fillAmount < 1f).Select(i => $"{i.name} {i.fillAmount * 100:0}%");
         if (bars.Any()) sb.AppendLine("  bars: " + string.Join(", ", bars));
         sb.AppendLine("  buttons: " + string.Join(", ", Scenes.buttons.Where(b => Shown(b.button))
-            .Select(b => b.target.GetType().Name + "." + b.method + (b.button.interactable ? "" : " (greyed out)"))));
+            .Select(b => b.target.GetType().Name + "." + b.method + (b.button.image.sprite ? $" [{b.button.image.sprite.name}]" : "") + (b.button.interactable ? "" : " (greyed out)"))));
         if (Shown(GameController.instance.farmPregameUI.transform))
             sb.AppendLine("  farm: " + string.Join(", ", Object.FindObjectsOfType<FarmUpgrade>().Select(f => f.name)));
         var roads = GameController.instance.roads;

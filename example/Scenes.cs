@@ -131,7 +131,10 @@ public static class Scenes
 
         // The farm: the Spawner moves it past the last road; the line gathers 8.5 before it and
         // meets the farm star on the way.
-        gc.farmStar = Box(Make("FarmStar", farm.transform), "Star", 1f, 0.3f);
+        // The star model is imported at scale 100, so Ball's punch of 15 swells it by 15%.
+        gc.farmStar = Box(Make("FarmStar", farm.transform), "Star", 0.01f, 0.003f);
+        gc.farmStar.GetComponent<BoxCollider>().size = new Vector3(0.01f, 0.01f, 0.003f);
+        gc.farmStar.transform.localScale = Vector3.one * 100f;
         gc.farmStar.transform.localPosition = new Vector3(0f, 0.3f, -9.1f);
         farm.farmNameText = Make("FarmNameSign", farm.transform, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
         Make("WelcomeSign", farm.transform, typeof(TextMeshPro), typeof(LocalizedTextMeshPro)).GetComponent<LocalizedTextMeshPro>().key = "farm_sign";

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -15,7 +16,12 @@ public static class Harness
 {
     static Dictionary<FieldInfo, object> initial;
 
-    public static void Boot(params string[] args)
+    public static GameController Game => GameController.instance;
+
+    public static void Boot(params string[] args) => Boot(null, args);
+
+    /// <summary>prefs runs after the reset, before the game starts (e.g. to set saved progress).</summary>
+    public static void Boot(Action prefs, params string[] args)
     {
         initial ??= new[] { typeof(GameController), typeof(Engine), typeof(Program) }.SelectMany(t => t.Assembly.GetTypes())
             .Where(t => !t.Name.Contains('<') && !t.IsGenericTypeDefinition)
@@ -24,6 +30,74 @@ public static class Harness
         foreach (var (field, value) in initial)
             field.SetValue(null, value == null || value is string || value.GetType().IsValueType ? value : Activator.CreateInstance(value.GetType()));
         PlayerPrefs.DeleteAll();
+        prefs?.Invoke();
         Program.Start(args);
+    }
+
+    public static void Do(params string[] commands)
+    {
+        foreach (var c in commands) Assert.Null(Program.Do(c));
+    }
+
+    /// <summary>Console output written while the action runs.</summary>
+    public static string Log(Action action)
+    {
+        var old = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { action(); } finally { Console.SetOut(old); }
+        return log.ToString();
+    }
+
+    static Dictionary<Obstacle, float> lastX = new Dictionary<Obstacle, float>();
+
+    /// <summary>True when some obstacle of the road being crossed may meet the next animal sent now.</summary>
+    public static bool TrafficNear()
+    {
+        var road = Game.roads[0].transform;
+        float start = road.position.z - road.localScale.z * 5f;
+        var traffic = UnityEngine.Object.FindObjectsOfType<Obstacle>().Select(o => (o, p: o.transform.position))
+            .Where(o => o.p.z > start && o.p.z < Game.targets[0]).ToList();
+        float lanes = traffic.Select(o => o.p.z).DefaultIfEmpty(Game.targets[0]).Min() - 0.3f;
+        float front = UnityEngine.Object.FindObjectsOfType<Ball>().Select(b => b.transform.position.z).Where(z => z < lanes).DefaultIfEmpty(start).Max();
+        bool near = false;
+        foreach (var (o, p) in traffic) {
+            float v = lastX.TryGetValue(o, out var x) ? (p.x - x) / Engine.frameTime : 0f;
+            lastX[o] = p.x;
+            for (float t = Math.Max(0f, (p.z - front) / 5f - 0.3f); t < (p.z - front) / 5f + 0.2f; t += 0.02f)
+                near |= Math.Abs(p.x + v * t) < o.GetComponent<BoxCollider>().size.x / 2f + 0.4f;
+        }
+        return near;
+    }
+
+    /// <summary>Sends the line across the current road, each animal only when the way is clear.</summary>
+    public static void Cross()
+    {
+        int roads = Game.roads.Count;
+        Input.mousePosition = new Vector3(540f, 960f, 0f);
+        for (int frame = 0; Game.roads.Count == roads && !Game.isGameOver; frame++) {
+            Assert.True(frame < 3600, "the line did not cross in a minute");
+            Input.mouseHeld = !TrafficNear();
+            Engine.Step();
+        }
+        Input.mouseHeld = false;
+    }
+
+    /// <summary>Holds until an animal is hit.</summary>
+    public static void Crash()
+    {
+        Input.mouseHeld = true;
+        for (int frame = 0; !Game.isGameOver; frame++) {
+            Assert.True(frame < 3600, "no animal was hit in a minute");
+            Engine.Step();
+        }
+        Input.mouseHeld = false;
+    }
+
+    /// <summary>Crosses every road until the level is complete (or lost).</summary>
+    public static void Finish()
+    {
+        while (Game.roads.Count > 0 && !Game.isGameOver) Cross();
+        Engine.Run(1f);
     }
 }
