@@ -26,6 +26,7 @@ public class AnimalMenu : MonoBehaviour
     }
 
     public void Show() {
+        Refresh();
         menuPopup.SetActive(true);
         menuOpen = true;
     }

@@ -211,6 +211,8 @@ namespace UnityEngine
 
         public static void Step()
         {
+            // What the program destroyed between frames (a button press) is gone before this one.
+            DestroyPending();
             Time.deltaTime = frameTime;
             Time.time += frameTime;
             Input.NextFrame();
@@ -275,7 +277,7 @@ namespace UnityEngine
             var copy = new GameObject(parent == null ? original.name + "(Clone)" : original.name, original.transform.GetType()) { tag = original.tag, active = original.active };
             foreach (var c in original.components) {
                 var target = c is Transform ? copy.transform : copy.Attach(c.GetType());
-                foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) {
+                foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => f.DeclaringType != typeof(Object))) {
                     var v = f.GetValue(c);
                     f.SetValue(target, v is IList && f.FieldType.IsGenericType ? Activator.CreateInstance(f.FieldType, v) : v);
                 }
