@@ -49,7 +49,7 @@ public static class Program
         Engine.Run(3 * Engine.frameTime);
     }
 
-    static float Seconds(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+    static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
     /// <summary>
     /// One command of the player: hold S, wait S, drag DX DY, type TEXT, call Type.Method [arg].
@@ -62,12 +62,12 @@ public static class Program
         var centre = new Vector3(UnityEngine.Screen.width / 2, UnityEngine.Screen.height / 2, 0f);
         switch (words[0]) {
             case "wait":
-                Engine.Run(Seconds(rest));
+                Engine.Run(Number(rest));
                 return null;
             case "hold":
                 Input.mousePosition = centre;
                 Input.mouseHeld = true;
-                Engine.Run(Seconds(rest));
+                Engine.Run(Number(rest));
                 Input.mouseHeld = false;
                 Engine.Step();
                 return null;
@@ -77,7 +77,7 @@ public static class Program
                 Input.mouseHeld = true;
                 Engine.Step();
                 for (int i = 0; i < 10; i++) {
-                    Input.mousePosition += new Vector3(Seconds(d[0]), Seconds(d[1]), 0f) / 10f;
+                    Input.mousePosition += new Vector3(Number(d[0]), Number(d[1]), 0f) / 10f;
                     Engine.Step();
                 }
                 Input.mouseHeld = false;

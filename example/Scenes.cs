@@ -133,7 +133,6 @@ public static class Scenes
         // meets the farm star on the way.
         // The star model is imported at scale 100, so Ball's punch of 15 swells it by 15%.
         gc.farmStar = Box(Make("FarmStar", farm.transform), "Star", 0.01f, 0.003f);
-        gc.farmStar.GetComponent<BoxCollider>().size = new Vector3(0.01f, 0.01f, 0.003f);
         gc.farmStar.transform.localScale = Vector3.one * 100f;
         gc.farmStar.transform.localPosition = new Vector3(0f, 0.3f, -9.1f);
         farm.farmNameText = Make("FarmNameSign", farm.transform, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
