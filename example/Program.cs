@@ -132,7 +132,8 @@ public static class Program
         if (roads.Count > 0 && !GameController.instance.isGameOver) {
             var road = roads[0].transform;
             var traffic = Object.FindObjectsOfType<Obstacle>().Select(o => o.transform)
-                .Where(o => Math.Abs(o.position.z - road.position.z) < road.localScale.z * 5f && Math.Abs(o.position.x) < 3f)
+                .Where(o => o.position.z > road.position.z - road.localScale.z * 5f && o.position.z < GameController.instance.targets[0]
+                    && Math.Abs(o.position.x) - o.GetComponent<BoxCollider>().size.x / 2f < 3f)
                 .Select(o => $"{o.name.Replace("(Clone)", "")} at x {o.position.x:0.0}");
             sb.AppendLine("  traffic near the path: " + (traffic.Any() ? string.Join(", ", traffic) : "none"));
         }
