@@ -114,10 +114,9 @@ public class FarmController : MonoBehaviour
 
                     for (int j = 0; j < farmUpgrades[i].upgradeGroup.upgrades.Count; j++)
                     {
-                        // IndexOf is -1 for members not in farmUpgrades, which count as unlocked
-                        // and can lower highestIndex.
+                        // IndexOf is -1 for members not in farmUpgrades, which never raise highestIndex.
                         var listIndex = farmUpgrades.IndexOf(farmUpgrades[i].upgradeGroup.upgrades[j]);
-                        if (listIndex < upgradeNumber)
+                        if (listIndex < upgradeNumber && listIndex > highestIndex)
                         {
                             highestIndex = listIndex;
                         }

@@ -599,6 +599,7 @@ public class GameController : MonoBehaviour {
 
         reviveTimer = 5f;
 
+        numAnimalsInFarmBeforeGameOver = numAnimalsInFarm;
         numAnimalsInFarm = 0;
 
         // The score before zeroing is the one reported to the leaderboard.
@@ -748,6 +749,7 @@ public class GameController : MonoBehaviour {
     void RefreshUpgradeButton() {
         if (upgradeButtonSeq != null) {
             upgradeButtonSeq.Kill();
+            upgradeButton.transform.localScale = Vector3.one;
         }
 
         if (FarmController.instance.upgradeNumber >= FarmController.instance.GetMaxUpgradeNumber()) {
@@ -983,10 +985,11 @@ public class GameController : MonoBehaviour {
             // is set.
             hasRevived = true;
 
-            // MakeGameOver zeroed score and stagesCompleted, so both are restored from the copies
-            // saved there.
+            // MakeGameOver zeroed score, stagesCompleted and numAnimalsInFarm, so all three are
+            // restored from the copies saved there.
             score = scoreBeforeGameOver;
             stagesCompleted = stagesCompleteBeforeGameOver;
+            numAnimalsInFarm = numAnimalsInFarmBeforeGameOver;
 
             scoreText.gameObject.SetActive(true);
             scoreText.text = score.ToString("n0");
@@ -1052,6 +1055,7 @@ public class GameController : MonoBehaviour {
 
     int scoreBeforeGameOver;
     int stagesCompleteBeforeGameOver;
+    int numAnimalsInFarmBeforeGameOver;
 
     #endregion
 
