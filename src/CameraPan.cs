@@ -55,7 +55,7 @@ public class CameraPan : MonoBehaviour
 			else if (Input.GetMouseButton (0))
 			{
 				// Drag is scaled by screen width, so a full-width drag moves 10 units.
-				var diff = (Input.mousePosition - startMousePos)/(float)Screen.width*10;
+				var diff = (Input.mousePosition - startMousePos)/Screen.width*10;
 				// Pan stays within -6..+7 on x and -3..+6 on z around startCamPos.
 				float xPos = Mathf.Clamp (transform.position.x - diff.x, startCamPos.x - 6, startCamPos.x + 7);
 				float zPos = Mathf.Clamp (transform.position.z - diff.y, startCamPos.z - 3, startCamPos.z + 6);

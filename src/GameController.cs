@@ -317,7 +317,7 @@ public class GameController : MonoBehaviour {
         // The overlay is scaled so that any number of 40-unit segments fits in 128 units. With 4
         // segments: 128/160 = 0.8.
         float newScale = 128f/(numSegs * 40f);
-        progressOverlay.GetComponent<RectTransform>().localScale = new Vector2(newScale, progressOverlay.localScale.y);
+        progressOverlay.localScale = new Vector2(newScale, progressOverlay.localScale.y);
 
 
         currLvlText.text = LocalizationManager.instance.GetLocalizedValueReplace("level", "#", levelNumber.ToString());
@@ -577,7 +577,7 @@ public class GameController : MonoBehaviour {
         bestText.gameObject.SetActive(false);
 
 		//end session
-		VoodooSauce.OnGameFinished(false, (float)score);
+		VoodooSauce.OnGameFinished(false, score);
 
         // These copies are the only record that ReviveRVCallback can restore from.
         scoreBeforeGameOver = score;
@@ -723,7 +723,7 @@ public class GameController : MonoBehaviour {
         }
 
         //end session
-        VoodooSauce.OnGameFinished(true, (float)score);
+        VoodooSauce.OnGameFinished(true, score);
 
         CameraPan.instance.EnablePan();
         farmPregameUI.SetActive(true);

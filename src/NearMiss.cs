@@ -7,7 +7,7 @@ public class NearMiss : MonoBehaviour {
 	void Start () {
 		// The effect is a separate object rather than a child, so it is followed by position only
 		// and not by rotation.
-		nearMiss = (GameObject)Instantiate(nearMissPrefab, transform.position, Quaternion.identity);
+		nearMiss = Instantiate(nearMissPrefab, transform.position, Quaternion.identity);
 	}
 	
 	// Update is called once per frame

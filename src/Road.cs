@@ -126,18 +126,18 @@ public class Road : MonoBehaviour
                 
                 // Speed cap grows by 0.02 per level, e.g. level 25 gives 1.75 + 0.5 = 2.25,
                 // reaching the 2.8 ceiling at level 53.
-                float extraSpeed = Mathf.Clamp(1.75f + (float)GameController.instance.levelNumber / 50f, 1.75f, 2.8f);
+                float extraSpeed = Mathf.Clamp(1.75f + GameController.instance.levelNumber / 50f, 1.75f, 2.8f);
                 speeds.Add(UnityEngine.Random.Range(1.65f, extraSpeed));
             }
             else if (ABTestManager.TestingHarderBalancing) {
                 // Extra headroom of 0.2 for lane 0, 0.15 for lane 1, down to 0 from lane 4 on.
                 float addition = Mathf.Max(0, 0.2f - (i * 0.05f));
 
-                float extraSpeed = Mathf.Clamp(1.7f + (float)GameController.instance.levelNumber / 50f, 1.7f, 2.6f);
+                float extraSpeed = Mathf.Clamp(1.7f + GameController.instance.levelNumber / 50f, 1.7f, 2.6f);
                 speeds.Add(UnityEngine.Random.Range(1.6f, extraSpeed + addition));
             }
             else {
-                float extraSpeed = Mathf.Clamp(1.7f + (float)GameController.instance.levelNumber / 50f, 1.7f, 2.4f);
+                float extraSpeed = Mathf.Clamp(1.7f + GameController.instance.levelNumber / 50f, 1.7f, 2.4f);
                 speeds.Add(UnityEngine.Random.Range(1.6f, extraSpeed));
             }
 
@@ -145,7 +145,7 @@ public class Road : MonoBehaviour
 
             // Big-vehicle chance starts at 10% on level 6 and rises by 0.4% per level to 20% from
             // level 31.
-            float increase = Mathf.Clamp(((float)GameController.instance.levelNumber - 6) / 250f, 0f, 0.1f);
+            float increase = Mathf.Clamp((GameController.instance.levelNumber - 6) / 250f, 0f, 0.1f);
 
             if (GameController.instance.levelNumber >= 6 && UnityEngine.Random.value < 0.1f + increase && shouldUseTrucksAndBuses) {
                 shouldBeBigTruckOrBus = true;
@@ -161,7 +161,7 @@ public class Road : MonoBehaviour
             num = 0;
         }
 
-        float LaneLength = (float)num * 0.5f;
+        float LaneLength = num * 0.5f;
 
         // Each lane is 0.5 deep plus 0.5 of margin, and every cage so far adds one animal gap,
         // e.g. 3 lanes, 2 balls, gap 0.4 give 0.5 + 1.5 + 0.8 = 2.8.
@@ -172,7 +172,7 @@ public class Road : MonoBehaviour
         float cageOffset = 0f;
 
         // Divided by 10 since the segment's mesh is taken to be 10 units deep at scale 1.
-        transform.localScale = new Vector3(1.75f, 1f, laneHeight / (10.0f));
+        transform.localScale = new Vector3(1.75f, 1f, laneHeight / 10f);
 
         // Lanes sit at the far edge of the segment, with the grass and cage area before them.
         centerLane = transform.position.z + laneHeight / 2f - LaneLength / 2f;
