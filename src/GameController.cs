@@ -518,7 +518,7 @@ public class GameController : MonoBehaviour {
 
         t.DOColor(Color.clear, 0.3f).SetDelay(0.7f);
 
-        go.GetComponent<Text>().text = s;      
+        t.text = s;
     }
 
     void AddAnimalsToFarm(int n) {
@@ -969,9 +969,7 @@ public class GameController : MonoBehaviour {
 
 
             // The camera snaps back to the road being retried, using the offset from the last pan.
-            Vector3 newPos = new Vector3(cam.position.x, cam.position.y, lastTargetZ - camOffset);
-
-            cam.position = newPos;
+            cam.position = new Vector3(cam.position.x, cam.position.y, lastTargetZ - camOffset);
 
             ballIdx = numBallsAcross;
             isGameOver = false;

@@ -247,9 +247,7 @@ public class LocalizationManager : MonoBehaviour
 	{
 		string result = GetLocalizedValue(key);
 		// Every occurrence of replaceKey is replaced, including inside the missing-text fallback.
-		string replaceString = result.Replace(replaceKey, replaceValue);
-		
-		return replaceString;
+		return result.Replace(replaceKey, replaceValue);
 	}
 	
 	public bool GetIsReady()

@@ -260,7 +260,7 @@ public class Road : MonoBehaviour
         }
         else {
             for (int i = 0; i < num; i++) {
-                GameObject track = Instantiate(trainTrackPrefab, new Vector3(0, 0f, transform.position.z + laneHeight / 2f - LaneLength + 0.25f + i * 0.5f), Quaternion.identity);
+                Instantiate(trainTrackPrefab, new Vector3(0, 0f, transform.position.z + laneHeight / 2f - LaneLength + 0.25f + i * 0.5f), Quaternion.identity);
             }
         }
 
