@@ -100,7 +100,7 @@ public class FarmController : MonoBehaviour
     /// </summary>
     private void Refresh(bool shouldRepositionCamera = false)
     {
-        Transform newHold = null;
+        Transform newestUpgrade = null;
 
         for (int i = 0; i < farmUpgrades.Count; i++)
         {
@@ -143,9 +143,9 @@ public class FarmController : MonoBehaviour
                 // punched.
                 if (i == upgradeNumber - 1 && shouldRepositionCamera)
                 {
-                    newHold = farmUpgrades[i].transform;
+                    newestUpgrade = farmUpgrades[i].transform;
 
-                    if (i != 0) newHold.DOPunchScale(Vector3.one * 0.12f, 1.5f, 4, 0);
+                    if (i != 0) newestUpgrade.DOPunchScale(Vector3.one * 0.12f, 1.5f, 4, 0);
                 }
             }
             else
@@ -153,17 +153,17 @@ public class FarmController : MonoBehaviour
                 farmUpgrades[i].gameObject.SetActive(false);
             }
 
-            // Runs inside the loop, so once newHold is set, the camera tween is reissued on every
-            // later iteration.
-            if (newHold != null && shouldRepositionCamera)
+            // Runs inside the loop, so once newestUpgrade is set, the camera tween is reissued on
+            // every later iteration.
+            if (newestUpgrade != null && shouldRepositionCamera)
             {
                 // Offsets x by the z distance divided by tan(1.3613569 rad), about 0.21 of that
                 // distance.
-                var xMove = (newHold.position.z - CameraPan.instance.transform.position.z) / Mathf.Tan(1.3613569f);
+                var xMove = (newestUpgrade.position.z - CameraPan.instance.transform.position.z) / Mathf.Tan(1.3613569f);
                 print(xMove);
 
-                print(newHold.position.z - CameraPan.instance.transform.position.z);
-                CameraPan.instance.transform.DOMoveX(newHold.position.x + xMove, 0.8f);
+                print(newestUpgrade.position.z - CameraPan.instance.transform.position.z);
+                CameraPan.instance.transform.DOMoveX(newestUpgrade.position.x + xMove, 0.8f);
             }
         }
     }

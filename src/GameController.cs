@@ -581,7 +581,7 @@ public class GameController : MonoBehaviour {
 
         // These copies are the only record that ReviveRVCallback can restore from.
         scoreBeforeGameOver = score;
-        stagesCompleteBeforeGameOver = stagesCompleted;
+        stagesCompletedBeforeGameOver = stagesCompleted;
         score = 0;
         stagesCompleted = 0;
 
@@ -785,17 +785,17 @@ public class GameController : MonoBehaviour {
         // Animals line up behind the target, spaced by animalGap, so the first one shot stands
         // closest to the road. With a gap of 0.4 and ballIdx 3, it stops 1.2 units short of the
         // target.
-        float zDisttoTarget = targets[0] - ballIdx*animalGap;
+        float stopZ = targets[0] - ballIdx*animalGap;
 
         // On the final road the whole line gathers past the far edge instead. With 5 animals:
         // target - 4*0.4 + 0.5 = target - 1.1.
         if (targets.Count == 1) {
-            zDisttoTarget = targets[0] - (balls.Count-1)*animalGap + 0.5f;
+            stopZ = targets[0] - (balls.Count-1)*animalGap + 0.5f;
         }
 
         // The tween duration is chosen so every animal moves at shootSpeed units per second,
         // whatever distance it has to cover.
-        float t = (zDisttoTarget - balls[ballIdx].transform.position.z) / shootSpeed;
+        float t = (stopZ - balls[ballIdx].transform.position.z) / shootSpeed;
 
         // This is captured before the callback runs, because targets shrinks later in the camera
         // tween and would give a different answer by then.
@@ -804,7 +804,7 @@ public class GameController : MonoBehaviour {
         // The callback reads balls[bIdx] when it fires, not when it was created. A cage animal
         // inserted at index 0 in the meantime shifts every entry, so the closed-over ball variable
         // is the reliable handle.
-        balls[ballIdx].transform.DOMoveZ(zDisttoTarget, t).SetEase(Ease.Linear).OnComplete(() => {
+        balls[ballIdx].transform.DOMoveZ(stopZ, t).SetEase(Ease.Linear).OnComplete(() => {
 
             ball.GetComponent<Animator>().SetTrigger("Idle");
 
@@ -986,7 +986,7 @@ public class GameController : MonoBehaviour {
             // MakeGameOver zeroed score, stagesCompleted and numAnimalsInFarm, so all three are
             // restored from the copies saved there.
             score = scoreBeforeGameOver;
-            stagesCompleted = stagesCompleteBeforeGameOver;
+            stagesCompleted = stagesCompletedBeforeGameOver;
             numAnimalsInFarm = numAnimalsInFarmBeforeGameOver;
 
             scoreText.gameObject.SetActive(true);
@@ -1002,10 +1002,10 @@ public class GameController : MonoBehaviour {
     }
 
     public void Retry() {
-		VoodooSauce.ShowInterstitial(MyInterstitialCompleteCallback); 
+		VoodooSauce.ShowInterstitial(InterstitialCompleteCallback); 
         SceneManager.LoadScene("PlayScene");
     }
-    private void MyInterstitialCompleteCallback()
+    private void InterstitialCompleteCallback()
     {
     }
 
@@ -1052,7 +1052,7 @@ public class GameController : MonoBehaviour {
     int numBallsInRow;
 
     int scoreBeforeGameOver;
-    int stagesCompleteBeforeGameOver;
+    int stagesCompletedBeforeGameOver;
     int numAnimalsInFarmBeforeGameOver;
 
     #endregion

@@ -94,7 +94,7 @@ public class Road : MonoBehaviour
 
         bool wantsCage = false;
 
-        float ballYPos = GameController.instance.GetAnimalGap();
+        float animalGap = GameController.instance.GetAnimalGap();
 
         // Cage chance is 75% under this test but only while the previous run had fewer than 25
         // balls, otherwise 50%.
@@ -165,7 +165,7 @@ public class Road : MonoBehaviour
 
         // Each lane is 0.5 deep plus 0.5 of margin, and every cage so far adds one animal gap,
         // e.g. 3 lanes, 2 balls, gap 0.4 give 0.5 + 1.5 + 0.8 = 2.8.
-        float laneHeight = (0.5f + LaneLength + numBalls * ballYPos);
+        float laneHeight = (0.5f + LaneLength + numBalls * animalGap);
 
         transform.position = new Vector3(0f, 0f, startZ + laneHeight / 2f);
 
@@ -220,7 +220,7 @@ public class Road : MonoBehaviour
             // The cage sits just before the first lane, 0.45 short of its near edge.
             cage = Instantiate(cagePrefab, new Vector3(0f, 0f, transform.position.z + laneHeight/2f - LaneLength - 0.45f), Quaternion.identity);
 
-            cageOffset = ballYPos;
+            cageOffset = animalGap;
 
             GameObject randomAnimal;
 

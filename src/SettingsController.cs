@@ -64,8 +64,8 @@ public class SettingsController : MonoBehaviour
         }
 
         // The answer may arrive after Show returns, and the button follows it.
-        VoodooSauce.RequestGdprApplicability(delegate(bool is_applicable) {
-            if (is_applicable) {
+        VoodooSauce.RequestGdprApplicability(delegate(bool isApplicable) {
+            if (isApplicable) {
                 privacyButton.SetActive(true);
             } else {
                 privacyButton.SetActive(false);
