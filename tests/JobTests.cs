@@ -10,7 +10,7 @@ using Xunit;
 using static Harness;
 using Object = UnityEngine.Object;
 
-/// <summary>One test per job of GAPS.md, driven through the example's start and the player's commands.</summary>
+/// <summary>One test per job of the game, driven through the example's start and the player's commands.</summary>
 public class JobTests
 {
     [Theory]
